@@ -46,7 +46,7 @@ namespace MelvoTro {
 			byte[] encodedPostData = Encoding.UTF8.GetBytes(postData);
 
 			HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url);
-			req.Headers.Add(HttpRequestHeader.UserAgent, "QuataTecAPI");
+			req.UserAgent = "QuataTecAPI";
 			req.ContentType = "application/x-www-form-urlencoded";
 			req.ContentLength = encodedPostData.Length;
 			req.Method = "POST";
